@@ -279,7 +279,7 @@ namespace MySensorsDriver
                                 len  // Number of bytes to copy
                                 );
                             // Convert the byte array to a string.
-                            s = Encoding.UTF8.GetString(data, 0, data.Length).Substring(0,len);
+                            s = Encoding.UTF8.GetString(data, 0, data.Length);
                         }
                     }
                     break;
@@ -356,12 +356,12 @@ namespace MySensorsDriver
                         {
 
                             // Get a byte array that contains the char data.
-                            byte[] data = new byte[(int)this.Msg.header.Length];
+                            byte[] data = new byte[4];
                             System.Runtime.InteropServices.Marshal.Copy(
                                 (IntPtr)pbyte,
                                 data, // Dest
                                 0, // Starting index in the Dest array.
-                                (int)this.Msg.header.Length  // Number of bytes to copy
+                                4  // Number of bytes to copy
                                 );
 
                             // Convert the byte array to a float.

@@ -30,8 +30,8 @@ namespace MySensorsDriver
     }
 
     public static bool RF24_available_0(IntPtr jarg1) {
-        // Always true: a polling loop built on this never sees an empty queue.
-        return true;
+        // No radio, so nothing is ever received: the queue is always empty.
+        return false;
     }
 
     public static bool RF24_read(IntPtr jarg1, byte[] jarg2, byte jarg3) {

@@ -103,7 +103,9 @@ namespace MySensorsDriver.Tests
             { MyMessage.PayloadType.P_LONG32, 4, new byte[] { 0xFF, 0xFF, 0xFF, 0xFF }, "-1" },
             { MyMessage.PayloadType.P_ULONG32, 4, new byte[] { 0x78, 0x56, 0x34, 0x12 }, "305419896" },
             { MyMessage.PayloadType.P_FLOAT32, 5, BitConverter.GetBytes(21.5f).Concat(new byte[] { 2 }).ToArray(), "21.50" },
+            { MyMessage.PayloadType.P_FLOAT32, 3, BitConverter.GetBytes(21.5f).Concat(new byte[] { 1 }).ToArray(), "21.5" },
             { MyMessage.PayloadType.P_CUSTOM, 2, new byte[] { 1, 2 }, "unsuported" },
+            { MyMessage.PayloadType.P_STRING, 4, new byte[] { (byte)'5', 0xC2, 0xB0, (byte)'C' }, "5\u00B0C" },
             { MyMessage.PayloadType.P_STRING, 31, Enumerable.Range('a', 26).Select(c => (byte)c).ToArray(), "abcdefghijklmnopqrstuvwxy" },
         };
 
