@@ -288,8 +288,7 @@ namespace MySensorsDriver
                     {
                         fixed (byte* pbyte = this.Msg.data)
                         {
-                            byte paylode = (byte)(*pbyte);
-                            s = paylode.ToString();
+                            s = (*pbyte).ToString();
                         }
                     }
                     
@@ -311,9 +310,9 @@ namespace MySensorsDriver
                         fixed (byte* pbyte = this.Msg.data)
                         {
                             // Little-endian unsigned value: bytes 34 12 give 0x1234 = 4660.
-                            UInt16 paylode = (UInt16)(((UInt16)(*(pbyte + 1)) << 8) + (*(pbyte)));
+                            UInt16 payload = (UInt16)(((UInt16)(*(pbyte + 1)) << 8) + (*(pbyte)));
 
-                            s = paylode.ToString();
+                            s = payload.ToString();
                         }
                     }
                     break;
@@ -323,12 +322,12 @@ namespace MySensorsDriver
                         fixed (byte* pbyte = this.Msg.data)
                         {
                             // The low byte comes first: bytes 78 56 34 12 give 0x12345678.
-                            UInt32 paylode = (UInt32)(
+                            UInt32 payload = (UInt32)(
                                 ((UInt32)(*(pbyte + 3)) << 24) +
                                 ((UInt32)(*(pbyte + 2)) << 16) +
                                 ((UInt32)(*(pbyte + 1)) << 8) +
                                 (*(pbyte)));
-                            s = paylode.ToString();
+                            s = payload.ToString();
                         }
                     }
                     break;
@@ -339,12 +338,12 @@ namespace MySensorsDriver
                         {
                             // Shifting the top byte by 24 into an int sets the sign bit, so bytes
                             // FF FF FF FF give -1.
-                            Int32 paylode =           
+                            Int32 payload =
                                 ((*(pbyte + 3)) << 24) +
                                 ((*(pbyte + 2)) << 16) +
                                 ((*(pbyte + 1)) << 8) +
                                 (*(pbyte));
-                            s = paylode.ToString();
+                            s = payload.ToString();
                         }
                     }
                     break;
@@ -365,10 +364,10 @@ namespace MySensorsDriver
                                 );
 
                             // Convert the byte array to a float.
-                            float[] paylode = new float[1];
+                            float[] payload = new float[1];
                             // The four raw bytes are reinterpreted in the machine's byte order as
                             // a single float.
-                            Buffer.BlockCopy(data, 0, paylode, 0, 4);
+                            Buffer.BlockCopy(data, 0, payload, 0, 4);
 
                             // The byte after the float gives the number of decimals. For example,
                             // 2 yields format "n2", so 21.5 prints as "21.50" with group
@@ -376,7 +375,7 @@ namespace MySensorsDriver
                             byte fractions = (byte)(*(pbyte + 4));
                             string format = string.Format("n{0}", fractions);
 
-                            s = paylode[0].ToString(format);
+                            s = payload[0].ToString(format);
                         }
                     }
                     break;
