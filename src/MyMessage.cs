@@ -272,7 +272,7 @@ namespace MySensorsDriver
                             int len = Math.Min((int)this.Msg.header.Length, MAX_PAYLOAD);
                             // Get a byte array that contains the char data.
                             byte[] data = new byte[len];
-                            System.Runtime.InteropServices.Marshal.Copy(
+                            Marshal.Copy(
                                 (IntPtr)pbyte,
                                 data, // Dest
                                 0, // Starting index in the Dest array.
@@ -310,7 +310,7 @@ namespace MySensorsDriver
                         fixed (byte* pbyte = this.Msg.data)
                         {
                             // Little-endian unsigned value: bytes 34 12 give 0x1234 = 4660.
-                            UInt16 payload = (UInt16)(((UInt16)(*(pbyte + 1)) << 8) + (*(pbyte)));
+                            UInt16 payload = (UInt16)((*(pbyte + 1) << 8) + (*(pbyte)));
 
                             s = payload.ToString();
                         }
@@ -322,11 +322,11 @@ namespace MySensorsDriver
                         fixed (byte* pbyte = this.Msg.data)
                         {
                             // The low byte comes first: bytes 78 56 34 12 give 0x12345678.
-                            UInt32 payload = (UInt32)(
+                            UInt32 payload =
                                 ((UInt32)(*(pbyte + 3)) << 24) +
                                 ((UInt32)(*(pbyte + 2)) << 16) +
                                 ((UInt32)(*(pbyte + 1)) << 8) +
-                                (*(pbyte)));
+                                (*(pbyte));
                             s = payload.ToString();
                         }
                     }
@@ -356,7 +356,7 @@ namespace MySensorsDriver
 
                             // Get a byte array that contains the char data.
                             byte[] data = new byte[4];
-                            System.Runtime.InteropServices.Marshal.Copy(
+                            Marshal.Copy(
                                 (IntPtr)pbyte,
                                 data, // Dest
                                 0, // Starting index in the Dest array.
@@ -372,7 +372,7 @@ namespace MySensorsDriver
                             // The byte after the float gives the number of decimals. For example,
                             // 2 yields format "n2", so 21.5 prints as "21.50" with group
                             // separators for the current culture.
-                            byte fractions = (byte)(*(pbyte + 4));
+                            byte fractions = *(pbyte + 4);
                             string format = string.Format("n{0}", fractions);
 
                             s = payload[0].ToString(format);
@@ -404,7 +404,7 @@ namespace MySensorsDriver
         {
             // Strings longer than MAX_PAYLOAD are cut to 25 characters. A null value throws on
             // .Length.
-            this.Msg.header.Length = (byte)Math.Min(value.Length, MyMessage.MAX_PAYLOAD);
+            this.Msg.header.Length = (byte)Math.Min(value.Length, MAX_PAYLOAD);
             this.Msg.header.PayloadType = (byte)PayloadType.P_STRING;
             fixed (byte* pbyte = this.Msg.data)
             {
@@ -416,7 +416,7 @@ namespace MySensorsDriver
                 }
                 // The rest of the 26-byte payload is zeroed, including the final byte, so no stale
                 // data follows the text.
-                for (byte i = this.Msg.header.Length; i < MyMessage.MAX_PAYLOAD+1; i++)
+                for (byte i = this.Msg.header.Length; i < MAX_PAYLOAD+1; i++)
                 {
                     pbyte[i] = 0;
                 }
