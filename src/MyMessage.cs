@@ -212,7 +212,7 @@ namespace MySensorsDriver
             /// byte past MAX_PAYLOAD lets a full string keep a trailing zero; 7 + 26 = 33 bytes,
             /// which matches dataall.
             /// </summary>
-            [FieldOffset(7)]
+            [FieldOffset(HEADER_SIZE)]
             public fixed byte data[MAX_PAYLOAD + 1];
             /// <summary>
             /// This overlays the header and payload from offset 0, so the same 33 bytes can be seen

@@ -59,8 +59,8 @@ namespace MySensorsDriver.Tests
             byte[] bytes = message.Set("ab").MessageToByteArray();
             Assert.Equal(2, message.Msg.header.Length);
             Assert.Equal((byte)MyMessage.PayloadType.P_STRING, message.Msg.header.PayloadType);
-            Assert.Equal(new byte[] { (byte)'a', (byte)'b' }, bytes.Skip(7).Take(2));
-            Assert.All(bytes.Skip(9), b => Assert.Equal(0, b));
+            Assert.Equal(new byte[] { (byte)'a', (byte)'b' }, bytes.Skip(MyMessage.HEADER_SIZE).Take(2));
+            Assert.All(bytes.Skip(MyMessage.HEADER_SIZE + 2), b => Assert.Equal(0, b));
 
             message.Set((byte)200);
             Assert.Equal((byte)MyMessage.PayloadType.P_BYTE, message.Msg.header.PayloadType);
