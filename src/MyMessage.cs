@@ -354,7 +354,7 @@ namespace MySensorsDriver
                         fixed (byte* pbyte = this.Msg.data)
                         {
 
-                            // Get a byte array that contains the char data.
+                            // Get a byte array that contains the float data.
                             byte[] data = new byte[4];
                             Marshal.Copy(
                                 (IntPtr)pbyte,
